@@ -17,7 +17,6 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs
         public SqliteConfiguration()
         {
             SetProviderFactory(ProviderName, SQLiteFactory.Instance);
-            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             SetProviderServices(ProviderName, (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
             SetMigrationSqlGenerator(ProviderName, () => new SqliteMigrationSqlGenerator());
         }

@@ -113,7 +113,6 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs
                 case string text: return "'" + text.Replace("'", "''") + "'";
                 case byte[] bytes: return "X'" + string.Concat(bytes.Select(b => b.ToString("X2"))) + "'";
                 case Guid guid: return Literal(guid.ToByteArray());
-                case DateTime time: return Literal(time.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture));
                 default: return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
         }
