@@ -24,18 +24,20 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Example
             migrator.Update();
             Console.WriteLine($"Migrations applied: {string.Join(", ", migrator.GetDatabaseMigrations().Reverse())}");
 
-            Guid id = Step(null, (repository, account) =>
+            Guid id;
+            using (var context = new LicensingDbContext())
             {
-                account = repository.Create(TimeSpan.FromMinutes(10));
-                Console.WriteLine($"Created account {account.ExternalId}, lock duration {account.LockDuration}");
-                return account;
-            });
+                var repository = new AccountRepository(context);
+                Account account = repository.Create(TimeSpan.FromMinutes(10));
+                repository.SaveChanges();
+                id = account.ExternalId;
+                Console.WriteLine($"Created account {id}, lock duration {account.LockDuration}");
+            }
 
             Step(id, (repository, account) =>
             {
                 account.AddLicense(new License(null, 2, ClientApplicationType.Monitor));
                 account.AddLicense(new License(DateTimeOffset.UtcNow.AddYears(1), 1, ClientApplicationType.FromString("Designer")));
-                return account;
             });
             Step(id, (repository, account) =>
             {
@@ -44,28 +46,24 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Example
                 account.LockLicense(ClientApplicationType.Monitor, "bob", "Bob's laptop");
                 account.LockLicense(ClientApplicationType.Designer, "alice", "Alice's workstation");
                 Console.WriteLine("Locked Monitor seats for alice and bob, a Designer seat for alice");
-                return account;
             });
             Step(id, (repository, account) =>
             {
                 account.LockLicense(ClientApplicationType.Monitor, "bob", "Bob's laptop");
                 Console.WriteLine("Bob renewed his Monitor seat");
                 Try(() => account.LockLicense(ClientApplicationType.Monitor, "carol", "Carol's tablet"));
-                return account;
             });
             Step(id, (repository, account) =>
             {
                 account.ReleaseLicense(ClientApplicationType.Monitor, "alice");
                 Console.WriteLine("Alice released her Monitor seat");
                 Try(() => account.ReleaseLicense(ClientApplicationType.Monitor, "dave"));
-                return account;
             });
             Step(id, (repository, account) =>
             {
                 int licenseId = account.LicenseIds.Last();
                 account.DeleteLicense(licenseId);
                 Console.WriteLine($"Deleted licence {licenseId}");
-                return account;
             });
 
             using (var context = new LicensingDbContext())
@@ -82,7 +80,6 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Example
             {
                 repository.Delete(account.ExternalId);
                 Console.WriteLine($"Deleted account {account.ExternalId}");
-                return account;
             });
             using (var context = new LicensingDbContext())
             {
@@ -91,16 +88,15 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Example
         }
 
         /// <summary>
-        /// One unit of work: a new context, the account (when there is one), the step, SaveChanges.
+        /// One unit of work: a new context, the account, the step, SaveChanges.
         /// </summary>
-        private static Guid Step(Guid? id, Func<AccountRepository, Account, Account> step)
+        private static void Step(Guid id, Action<AccountRepository, Account> step)
         {
             using (var context = new LicensingDbContext())
             {
                 var repository = new AccountRepository(context);
-                Account account = step(repository, id.HasValue ? repository.Get(id.Value) : null);
+                step(repository, repository.Get(id));
                 repository.SaveChanges();
-                return account.ExternalId;
             }
         }
 
