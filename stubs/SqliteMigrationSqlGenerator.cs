@@ -55,6 +55,9 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs
                     return $"ALTER TABLE {Quote(Name(drop.Table))} DROP COLUMN {Quote(drop.Name)}";
                 case RenameTableOperation rename:
                     return $"ALTER TABLE {Quote(Name(rename.Name))} RENAME TO {Quote(Name(rename.NewName))}";
+                case SqlOperation sql:
+                    // A migration's own statement, with its table names as Name gives them.
+                    return sql.Sql.Replace("dbo.", string.Empty);
                 default:
                     throw new NotSupportedException($"{operation.GetType().Name} is not supported by the SQLite stand-in.");
             }
@@ -65,16 +68,39 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs
         /// </summary>
         private static string Sql(DbModificationCommandTree commandTree)
         {
-            if (!(commandTree is DbInsertCommandTree insert))
+            var table = (EntitySet)((DbScanExpression)commandTree.Target.Expression).Target;
+            switch (commandTree)
             {
-                throw new NotSupportedException($"{commandTree.GetType().Name} is not supported by the SQLite stand-in.");
+                case DbInsertCommandTree insert:
+                    List<DbSetClause> clauses = insert.SetClauses.Cast<DbSetClause>().ToList();
+                    string columns = string.Join(", ", clauses.Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name)));
+                    string values = string.Join(", ", clauses.Select(c => Literal(((DbConstantExpression)c.Value).Value)));
+                    return $"INSERT INTO {Quote(table.Table ?? table.Name)} ({columns}) VALUES ({values})";
+                case DbDeleteCommandTree delete:
+                    return $"DELETE FROM {Quote(table.Table ?? table.Name)} WHERE {Sql(delete.Predicate)}";
+                default:
+                    throw new NotSupportedException($"{commandTree.GetType().Name} is not supported by the SQLite stand-in.");
             }
+        }
 
-            var table = (EntitySet)((DbScanExpression)insert.Target.Expression).Target;
-            List<DbSetClause> clauses = insert.SetClauses.Cast<DbSetClause>().ToList();
-            string columns = string.Join(", ", clauses.Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name)));
-            string values = string.Join(", ", clauses.Select(c => Literal(((DbConstantExpression)c.Value).Value)));
-            return $"INSERT INTO {Quote(table.Table ?? table.Name)} ({columns}) VALUES ({values})";
+        /// <summary>
+        /// The history rows' keys, as EF's delete compares them.
+        /// </summary>
+        private static string Sql(DbExpression expression)
+        {
+            switch (expression)
+            {
+                case DbAndExpression and:
+                    return $"{Sql(and.Left)} AND {Sql(and.Right)}";
+                case DbComparisonExpression equals when equals.ExpressionKind == DbExpressionKind.Equals:
+                    return $"{Sql(equals.Left)} = {Sql(equals.Right)}";
+                case DbPropertyExpression property:
+                    return Quote(property.Property.Name);
+                case DbConstantExpression constant:
+                    return Literal(constant.Value);
+                default:
+                    throw new NotSupportedException($"{expression.GetType().Name} is not supported by the SQLite stand-in.");
+            }
         }
 
         private static bool IsIdentityKey(ColumnModel column, PrimaryKeyOperation primaryKey)
