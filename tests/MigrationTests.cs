@@ -1,10 +1,12 @@
 namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
 {
+    using System;
     using System.Data.Entity.Migrations;
     using System.Data.SQLite;
     using System.Linq;
     using Xunit;
     using Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Migrations;
+    using Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Repositories;
     using Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs;
 
     /// <summary>
@@ -40,20 +42,52 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
                 history.Parameters.AddWithValue("@key", configuration.ContextKey);
                 Assert.Equal(
                     new[] { "201705241139470_Initial", "201705241156564_Rename_Secret_To_ExternalId", "201705241204396_AddTablePrefix" },
-                    Read(history));
+                    Read<string>(history));
+            }
+        }
+
+        [Fact]
+        public void Update_CarriesEachAccountsSecretToExternalIdAndBack()
+        {
+            string file = TestDatabase.NewFile();
+            var migrator = new DbMigrator(TestDatabase.Migrations(file));
+            migrator.Update("201705241139470_Initial");
+            Guid[] secrets = { Guid.NewGuid(), Guid.NewGuid() };
+            using (var connection = new SQLiteConnection(SqliteConfiguration.ConnectionString(file)))
+            {
+                connection.Open();
+                foreach (Guid secret in secrets)
+                {
+                    var insert = new SQLiteCommand("INSERT INTO Accounts (Secret, Duration) VALUES (@secret, 1)", connection);
+                    insert.Parameters.AddWithValue("@secret", secret);
+                    insert.ExecuteNonQuery();
+                }
+            }
+
+            migrator.Update();
+            using (var context = TestDatabase.Context(file))
+            {
+                Assert.Equal(secrets[1], new AccountRepository(context).Get(secrets[1]).ExternalId);
+            }
+
+            migrator.Update("201705241139470_Initial");
+            using (var connection = new SQLiteConnection(SqliteConfiguration.ConnectionString(file)))
+            {
+                connection.Open();
+                Assert.Equal(secrets, Read<Guid>(new SQLiteCommand("SELECT Secret FROM Accounts ORDER BY Id", connection)));
             }
         }
 
         private static string[] Query(SQLiteConnection connection, string sql)
         {
-            return Read(new SQLiteCommand(sql, connection));
+            return Read<string>(new SQLiteCommand(sql, connection));
         }
 
-        private static string[] Read(SQLiteCommand command)
+        private static T[] Read<T>(SQLiteCommand command)
         {
             using (SQLiteDataReader reader = command.ExecuteReader())
             {
-                return Enumerable.Range(0, int.MaxValue).TakeWhile(_ => reader.Read()).Select(_ => reader.GetString(0)).ToArray();
+                return Enumerable.Range(0, int.MaxValue).TakeWhile(_ => reader.Read()).Select(_ => (T)reader.GetValue(0)).ToArray();
             }
         }
     }

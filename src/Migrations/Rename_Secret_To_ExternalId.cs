@@ -9,16 +9,18 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Migrations
         {
             // The unique index on Secret must go before its column can be dropped.
             DropIndex("dbo.Accounts", new[] { "Secret" });
-            // The new column starts with no values carried over from Secret.
+            // The new column takes each account's value from Secret, so the unique index holds.
             AddColumn("dbo.Accounts", "ExternalId", c => c.Guid(nullable: false));
+            Sql("UPDATE dbo.Accounts SET ExternalId = Secret");
             CreateIndex("dbo.Accounts", "ExternalId", unique: true);
             DropColumn("dbo.Accounts", "Secret");
         }
         
         public override void Down()
         {
-            // Down restores the Secret column, but not its earlier values.
+            // Down restores the Secret column with each account's value from ExternalId.
             AddColumn("dbo.Accounts", "Secret", c => c.Guid(nullable: false));
+            Sql("UPDATE dbo.Accounts SET Secret = ExternalId");
             DropIndex("dbo.Accounts", new[] { "ExternalId" });
             DropColumn("dbo.Accounts", "ExternalId");
             CreateIndex("dbo.Accounts", "Secret", unique: true);
