@@ -68,16 +68,17 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs
         /// </summary>
         private static string Sql(DbModificationCommandTree commandTree)
         {
-            var table = (EntitySet)((DbScanExpression)commandTree.Target.Expression).Target;
+            var entitySet = (EntitySet)((DbScanExpression)commandTree.Target.Expression).Target;
+            string table = Quote(entitySet.Table ?? entitySet.Name);
             switch (commandTree)
             {
                 case DbInsertCommandTree insert:
                     List<DbSetClause> clauses = insert.SetClauses.Cast<DbSetClause>().ToList();
                     string columns = string.Join(", ", clauses.Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name)));
                     string values = string.Join(", ", clauses.Select(c => Literal(((DbConstantExpression)c.Value).Value)));
-                    return $"INSERT INTO {Quote(table.Table ?? table.Name)} ({columns}) VALUES ({values})";
+                    return $"INSERT INTO {table} ({columns}) VALUES ({values})";
                 case DbDeleteCommandTree delete:
-                    return $"DELETE FROM {Quote(table.Table ?? table.Name)} WHERE {Sql(delete.Predicate)}";
+                    return $"DELETE FROM {table} WHERE {Sql(delete.Predicate)}";
                 default:
                     throw new NotSupportedException($"{commandTree.GetType().Name} is not supported by the SQLite stand-in.");
             }
