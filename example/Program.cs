@@ -13,7 +13,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Example
 
     /// <summary>
     /// A caller's part: the database named "Licenses" in App.config, brought up to date, then the
-    /// jobs with one context per step.
+    /// account, its licences and locks with one context per step.
     /// </summary>
     public static class Program
     {

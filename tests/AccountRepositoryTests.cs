@@ -10,7 +10,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
     using Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Repositories;
 
     /// <summary>
-    /// Jobs 2 to 8 on a migrated SQLite file, with a new context for each step as a service has.
+    /// AccountRepository and Account on a migrated SQLite file, with a new context for each step as a service has.
     /// </summary>
     public class AccountRepositoryTests
     {

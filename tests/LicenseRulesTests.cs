@@ -7,7 +7,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
     using Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Models;
 
     /// <summary>
-    /// Jobs 6, 7 and 8 in memory, through Account, License and Lock.
+    /// Locking, releasing and client application types in memory, through Account, License and Lock.
     /// </summary>
     public class LicenseRulesTests
     {

@@ -10,7 +10,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
     using Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs;
 
     /// <summary>
-    /// Job 1: DbMigrator with the project's Configuration on an empty SQLite file.
+    /// DbMigrator with the project's Configuration on an empty SQLite file.
     /// </summary>
     public class MigrationTests
     {

@@ -11,7 +11,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
     using Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Stubs;
 
     /// <summary>
-    /// SQLite files for the job tests, through the stand-in in stubs/.
+    /// SQLite files for the database tests, through the stand-in in stubs/.
     /// </summary>
     internal static class TestDatabase
     {
