@@ -197,9 +197,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Models
         /// <returns>Whether client user has already locked a license.</returns>
         public bool HasClientAlreadyLockedALicense(string clientUserId)
         {
-            Lock lockModel = this.GetLockStateForUser(clientUserId);
-
-            return lockModel != null;
+            return this.GetLockStateForUser(clientUserId) != null;
         }
 
         /// <summary>

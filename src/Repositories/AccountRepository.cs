@@ -40,9 +40,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Repositories
         {
             // Delegates to CreateRange so single and bulk creation share one path; the one-element
             // array makes Single always succeed.
-            IEnumerable<Account> result = this.CreateRange(new[] { lockDuration });
-
-            return result.Single();
+            return this.CreateRange(new[] { lockDuration }).Single();
         }
 
         /// <summary>
@@ -88,8 +86,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Repositories
         {
             // Returns a deferred query; it runs each time it is enumerated and only while the
             // context is alive.
-            IEnumerable<Account> results = this._Context.Accounts.Include(p => p.LicensesInternal);
-            return results;
+            return this._Context.Accounts.Include(p => p.LicensesInternal);
         }
 
         /// <summary>
