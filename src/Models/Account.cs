@@ -172,7 +172,7 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Models
             }
 
             // returns the first resource with free licenses
-            result = this.LicensesInternal.FirstOrDefault(l => l.ClientApplicationType.Equals(clientApplicationType) && l.GetNumberOfAvailable(this.LockDuration) > 0);
+            result = this.LicensesInternal.FirstOrDefault(l => (l.ClientApplicationType.Equals(clientApplicationType)) && l.GetNumberOfAvailable(this.LockDuration) > 0);
             // Thrown when no license of this type exists, or all are expired or full.
             if (result == null)
             {

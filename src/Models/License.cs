@@ -197,7 +197,9 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Models
         /// <returns>Whether client user has already locked a license.</returns>
         public bool HasClientAlreadyLockedALicense(string clientUserId)
         {
-            return this.GetLockStateForUser(clientUserId) != null;
+            Lock lockModel = this.GetLockStateForUser(clientUserId);
+
+            return lockModel != null;
         }
 
         /// <summary>
