@@ -34,10 +34,10 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
                 connection.Open();
                 Assert.Equal(
                     new[] { "Licensing_Accounts", "Licensing_Licenses", "Licensing_Locks", "__MigrationHistory" },
-                    Query(connection, "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name"));
+                    Query<string>(connection, "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name"));
                 Assert.Contains(
                     "CREATE UNIQUE INDEX \"IX_ExternalId\" ON \"Licensing_Accounts\" (\"ExternalId\")",
-                    Query(connection, "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = 'Licensing_Accounts'"));
+                    Query<string>(connection, "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = 'Licensing_Accounts'"));
                 var history = new SQLiteCommand("SELECT MigrationId FROM __MigrationHistory WHERE ContextKey = @key ORDER BY MigrationId", connection);
                 history.Parameters.AddWithValue("@key", configuration.ContextKey);
                 Assert.Equal(
@@ -74,13 +74,13 @@ namespace Zenlelio.WELVIREL.PiWeb.FloatingLicensing.Tests
             using (var connection = new SQLiteConnection(SqliteConfiguration.ConnectionString(file)))
             {
                 connection.Open();
-                Assert.Equal(secrets, Read<Guid>(new SQLiteCommand("SELECT Secret FROM Accounts ORDER BY Id", connection)));
+                Assert.Equal(secrets, Query<Guid>(connection, "SELECT Secret FROM Accounts ORDER BY Id"));
             }
         }
 
-        private static string[] Query(SQLiteConnection connection, string sql)
+        private static T[] Query<T>(SQLiteConnection connection, string sql)
         {
-            return Read<string>(new SQLiteCommand(sql, connection));
+            return Read<T>(new SQLiteCommand(sql, connection));
         }
 
         private static T[] Read<T>(SQLiteCommand command)
